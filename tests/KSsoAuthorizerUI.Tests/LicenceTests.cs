@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using Xunit;
 
 namespace KSsoAuthorizerUI.Tests {
@@ -18,31 +17,21 @@ namespace KSsoAuthorizerUI.Tests {
 
         [Fact]
         public void InstallationCheckFailsOnAnEditionOtherThanWebOrAWebLicWithoutClientType() {
-            using (RegistryKey installed = Registry.LocalMachine.CreateSubKey(TestRegistry.InstalledKey)) {
-                installed.SetValue("Edition", "standard");
-            }
+            TestRegistry.SetValue(TestRegistry.InstalledKey, "Edition", "standard");
             Assert.False(MainForm.VerifyK3000Installation());
 
             TestRegistry.Clear();
-            using (RegistryKey installed = Registry.LocalMachine.CreateSubKey(TestRegistry.InstalledKey)) {
-                installed.SetValue("Edition", "Web");
-            }
-            using (RegistryKey webLic = Registry.LocalMachine.CreateSubKey(TestRegistry.WebLicKey)) {
-                webLic.SetValue("FFULFTURL", "http://127.0.0.1:1");
-            }
+            TestRegistry.SetValue(TestRegistry.InstalledKey, "Edition", "Web");
+            TestRegistry.SetValue(TestRegistry.WebLicKey, "FFULFTURL", "http://127.0.0.1:1");
             Assert.False(MainForm.VerifyK3000Installation());
         }
 
         [Fact]
         public void WebLicWithoutUseKSsoAuthorizerOrWithItZeroIsNotApproved() {
-            using (RegistryKey webLic = Registry.LocalMachine.CreateSubKey(TestRegistry.WebLicKey)) {
-                webLic.SetValue("ClientType", "web");
-            }
+            TestRegistry.SetValue(TestRegistry.WebLicKey, "ClientType", "web");
             Assert.False(MainForm.VerifyK3SsoAuthorizerAllowed());
 
-            using (RegistryKey webLic = Registry.LocalMachine.CreateSubKey(TestRegistry.WebLicKey)) {
-                webLic.SetValue("UseKSsoAuthorizer", 0);
-            }
+            TestRegistry.SetValue(TestRegistry.WebLicKey, "UseKSsoAuthorizer", 0);
             Assert.False(MainForm.VerifyK3SsoAuthorizerAllowed());
         }
     }

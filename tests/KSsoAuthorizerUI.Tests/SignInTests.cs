@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using KWSClasses;
-using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -70,9 +69,7 @@ namespace KSsoAuthorizerUI.Tests {
         }
 
         private static void PointAt(string fileTransferUrl) {
-            using (RegistryKey webLic = Registry.LocalMachine.CreateSubKey(TestRegistry.WebLicKey)) {
-                webLic.SetValue("FFULFTURL", fileTransferUrl);
-            }
+            TestRegistry.SetValue(TestRegistry.WebLicKey, "FFULFTURL", fileTransferUrl);
         }
 
         [Fact]

@@ -23,5 +23,14 @@ namespace KSsoAuthorizerUI.Tests {
         internal static void Clear() {
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\DALNELIO", false);
         }
+
+        /// <summary>
+        /// Writes one value, making its key where it is missing.
+        /// </summary>
+        internal static void SetValue(string key, string name, object value) {
+            using (RegistryKey opened = Registry.LocalMachine.CreateSubKey(key)) {
+                opened.SetValue(name, value);
+            }
+        }
     }
 }

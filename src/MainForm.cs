@@ -102,9 +102,10 @@ namespace KSsoAuthorizerUI {
             //
             // Actually start the authorization with the web browser-based component.
             //
-            if (!string.IsNullOrEmpty(ssoUrl)) {
-                // An empty URL has already been reported to the pipe by BuildSsoUrl, so Authorize
-                // is skipped rather than sending a second failure.
+            if (!string.IsNullOrEmpty(ssoUrl) || !string.IsNullOrEmpty(ApplicationSettingsHelper.SsoIdentity)) {
+                // A missing identity has already been reported to the pipe by BuildSsoUrl, so
+                // Authorize is skipped rather than sending a second failure; it reports any other
+                // empty URL.
                 Authorize(ssoUrl);
             }
         }
@@ -145,8 +146,8 @@ namespace KSsoAuthorizerUI {
                 LogToFile(string.Format("BuildSsoUrl() - Exception: {0}", ex.Message));
             }
 
-            // Stays empty when the license key cannot be opened or an exception occurred; in that
-            // case no pipe message is sent here, unlike the missing identity case.
+            // Stays empty when the license key cannot be opened or an exception occurred; Authorize
+            // then reports the missing URL to the pipe.
             return ssoUrl;
         }
         /// <summary>

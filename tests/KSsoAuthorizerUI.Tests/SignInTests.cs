@@ -99,6 +99,12 @@ namespace KSsoAuthorizerUI.Tests {
             message = FormRun.Run(setting: "SsoIdentity", value: "");
             Assert.False(message.Success);
             Assert.StartsWith("ERROR-MISSING_IDENTITY", message.Message);
+
+            // No web license key: there is no sign-in page to open.
+            TestRegistry.Clear();
+            message = FormRun.Run();
+            Assert.False(message.Success);
+            Assert.StartsWith("ERROR-MISSING_URL", message.Message);
         }
 
         [Fact]

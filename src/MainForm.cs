@@ -203,11 +203,9 @@ namespace KSsoAuthorizerUI {
             }
 
             int timeoutSeconds = ApplicationSettingsHelper.TimeoutSeconds;
-            string userCertificate = string.Empty;
             LogToFile(string.Format("Authorize() : The timeout is set to {0} seconds.", timeoutSeconds));
 
-            SsoAuthorizer.AddLogEntry logOut = new SsoAuthorizer.AddLogEntry(LogToFile);
-            SsoAuthorizer samlAuthSignIn = new SsoAuthorizer(logOut, _webBrowser, _timeoutTimer);
+            SsoAuthorizer samlAuthSignIn = new SsoAuthorizer(LogToFile, _webBrowser, _timeoutTimer);
             // DoSsoAuthorization only wires events and starts navigation; WaitForDone is what
             // blocks until a page result or the timer sets done.
             await samlAuthSignIn.DoSsoAuthorization(authUrl, timeoutSeconds);
@@ -217,8 +215,7 @@ namespace KSsoAuthorizerUI {
             // Either branch sends one pipe message; closing the form afterwards sends a second
             // "Form Closing" failure, so the client must act on the first message it reads.
             if (samlAuthSignIn.haveUser) {
-                userCertificate = samlAuthSignIn.userCertificate;
-                SendMessage(true, "SSO Login Successful!", userCertificate);
+                SendMessage(true, "SSO Login Successful!", samlAuthSignIn.userCertificate);
             } else {
                 //
                 // Did not successfully authorize a user - return a message with a reason.
